@@ -2,6 +2,7 @@
 <!DOCTYPE html>
 <html>
 <head runat="server">
+    <meta charset="utf-8" />
     <title>lookup</title>
     <link rel="stylesheet" href="node_modules/jquery-easyui/css/easyui.css" />
     <script src="node_modules/jquery-easyui/js/jquery.min.js"></script>
