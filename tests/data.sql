@@ -1,0 +1,10 @@
+insert into bscInitLookup values ('1', 'customer', 'select * from customer');
+insert into bscInitLookupD values ('1', 1, 'sCode', 'Code', 120, 0, 1, 'string', 1, 'like', null, null);
+insert into bscInitLookupD values ('1', 2, 'sName', null, null, 0, 1, 'number', 1, null, 'vendor''s', 'sUser=''{userid}''');
+insert into bscInitLookupD values ('1', 3, 'dDate', 'Date', 0, 0, 1, 'date', 0, null, null, null);
+insert into bscInitLookupD values ('1', 4, 'sName', 'Again', 90, 0, 0, null, 0, null, null, null);
+insert into bscInitLookupD values ('1', 0, 'tTime', 'Time', 100, 1, 1, 'datetime', null, null, null, null);
+insert into bscInitLookupD values ('1', 5, 'sNote', 'Note', 150, null, 1, null, 1, '<>', 'customer', null);
+insert into bscInitLookup values ('2', 'vendor''s', 'select * from vendor');
+insert into bscInitLookupD values ('2', 1, 'sCode', 'Code', 100, 0, 0, 'string', 0, null, null, null);
+insert into bscInitLookupD values ('2', 2, 'sName', 'Name', 200, 0, 0, 'string', 0, null, null, null);
