@@ -107,7 +107,7 @@ public partial class PopUpPage : System.Web.UI.Page
                     string sTitle = drSearch[j]["sDisplayName"].ToString() == "" ? drSearch[j]["sFieldName"].ToString() : drSearch[j]["sDisplayName"].ToString() ;
                     string sComOprt = drSearch[j]["sComOprt"].ToString() == "" ? "=" : drSearch[j]["sComOprt"].ToString();
                     string sFieldType = drSearch[j]["sFieldType"].ToString() == "" ? "string" : drSearch[j]["sFieldType"].ToString();
-                    string sLookUpName = drSearch[j]["sLookUpName"].ToString() == "" ? "" : drSearch[j]["sLookUpName"].ToString();
+                    string sLookUpName = drSearch[j]["sLookUpName"].ToString();
                     string sLookUpFilters = drSearch[j]["sLookUpFilters"].ToString() == "" ? "1=1" : drSearch[j]["sLookUpFilters"].ToString().Replace("{userid}", HttpContext.Current.User.Identity.Name).Replace("\r\n", " ").Replace("\n", " ").Replace("'","&apos;");
                     string sLookupOptions = "lookupName:&quot;" + sLookUpName + "&quot;," +
                                             "fixFilters:&quot;" + sLookUpFilters + "&quot;," +
